@@ -1,0 +1,65 @@
+using RemitInboundAPI.Repository.DBHelper;
+using System.Data;
+using Xunit;
+
+namespace RemitInboundAPI.Tests
+{
+    public class ConnectionHelperTests
+    {
+        private readonly ConnectionHelper _connHelper = new ConnectionHelper();
+
+        [Theory]
+        [InlineData(" it's; a--b/*c*/ ", "its abc")]
+        [InlineData("1 select 2 insert 3 update 4 delete 5", "12345")]
+        [InlineData("1 drop 2 truncate 3 create 4 begin 5 end 6", "123456")]
+        [InlineData("a char(1) b exec c xp_cmd d<script>", "a1) bcd>")]
+        [InlineData("selection drop", "selection drop")]
+        [InlineData("  ", "null")]
+        [InlineData(null, "null")]
+        public void FilterQuote_RemovesQuotesCommentsAndKeywords(string input, string expected)
+        {
+            Assert.Equal(expected, _connHelper.FilterQuote(input));
+        }
+
+        [Fact]
+        public void FilterString_QuotesValuesButNotNull()
+        {
+            Assert.Equal("'OBrien'", _connHelper.FilterString("O'Brien"));
+            Assert.Equal("null", _connHelper.FilterString(""));
+            Assert.Equal("N'नेपाल'", _connHelper.FilterStringUnicode("नेपाल"));
+            Assert.Equal("null", _connHelper.FilterStringUnicode(null));
+        }
+
+        [Fact]
+        public void ParseDbResult_WithoutRows_IsAParsingError()
+        {
+            DataTable empty = new DataTable();
+            empty.Columns.Add("ErrorCode");
+            empty.Columns.Add("Msg");
+            foreach (DataTable dt in new[] { null, empty })
+            {
+                var response = _connHelper.ParseDbResult(dt);
+                Assert.Equal(101, response.ResponseCode);
+                Assert.Equal("Error parsing data!", response.ResponseMessage);
+            }
+        }
+
+        [Fact]
+        public void ParseDbResult_ReadsCodeMessageAndExtraColumns()
+        {
+            DataTable dt = new DataTable();
+            dt.Columns.Add("ErrorCode");
+            dt.Columns.Add("Msg");
+            dt.Rows.Add("100", "Success");
+            var response = _connHelper.ParseDbResult(dt);
+            Assert.Equal((100, "Success", null), (response.ResponseCode, response.ResponseMessage, response.Id));
+
+            foreach (string column in new[] { "Id", "Extra", "Extra2" })
+                dt.Columns.Add(column);
+            dt.Rows[0].ItemArray = new object[] { "102", "Refused", "7", "x", "y" };
+            response = _connHelper.ParseDbResult(dt);
+            Assert.Equal((102, "Refused", "7", "x", "y"),
+                (response.ResponseCode, response.ResponseMessage, response.Id, response.Extra, response.Extra2));
+        }
+    }
+}
