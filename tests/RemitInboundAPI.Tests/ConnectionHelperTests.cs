@@ -1,9 +1,11 @@
 using RemitInboundAPI.Repository.DBHelper;
 using System.Data;
+using System.Data.SqlClient;
 using Xunit;
 
 namespace RemitInboundAPI.Tests
 {
+    [Collection("StandIn")]
     public class ConnectionHelperTests
     {
         private readonly ConnectionHelper _connHelper = new ConnectionHelper();
@@ -60,6 +62,25 @@ namespace RemitInboundAPI.Tests
             response = _connHelper.ParseDbResult(dt);
             Assert.Equal((102, "Refused", "7", "x", "y"),
                 (response.ResponseCode, response.ResponseMessage, response.Id, response.Extra, response.Extra2));
+        }
+
+        [Fact]
+        public void ExecuteCalls_ReturnTheProcedureResult()
+        {
+            string sql = "EXEC PROC_REMIT_INBOUND_LOGIN @Flag = 'APPID', @AgentId = " + _connHelper.FilterString("IME001");
+            Assert.Equal("APP-IME001", _connHelper.ExecuteDataset(sql).Tables[0].Rows[0]["APPId"]);
+            Assert.Equal("k7Q2-remit-partner-secret", _connHelper.ExecuteDataTable(sql).Rows[0]["APISecretKey"]);
+            Assert.Equal("Success", _connHelper.ExecuteDataRow(sql)["Msg"]);
+            Assert.Equal("100", _connHelper.GetSingleResult(sql));
+            var response = _connHelper.ParseDbResult(sql);
+            Assert.Equal((100, "APP-IME001", "k7Q2-remit-partner-secret"), (response.ResponseCode, response.Id, response.Extra));
+        }
+
+        [Fact]
+        public void UnknownProcedure_ThrowsSqlException()
+        {
+            var ex = Assert.Throws<SqlException>(() => _connHelper.ExecuteDataset("EXEC PROC_NOT_THERE @Flag = 'X'"));
+            Assert.Contains("PROC_NOT_THERE", ex.Message);
         }
     }
 }
