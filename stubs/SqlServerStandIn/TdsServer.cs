@@ -12,7 +12,7 @@ namespace SqlServerStandIn
         /// <summary>
         /// Listen on 127.0.0.1 and serve each client on its own task
         /// </summary>
-        public static TcpListener Start(int port)
+        public static void Start(int port)
         {
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
@@ -24,7 +24,6 @@ namespace SqlServerStandIn
                     _ = Task.Run(() => Serve(client));
                 }
             });
-            return listener;
         }
 
         private static void Serve(TcpClient client)
@@ -41,7 +40,7 @@ namespace SqlServerStandIn
                         else if (type == 0x10)
                             Send(stream, Concat(LoginAck(), Done(0, 0)));
                         else if (type == 0x01)
-                            Send(stream, RunBatch(Encoding.Unicode.GetString(body, BitConverter.ToInt32(body, 0), body.Length - BitConverter.ToInt32(body, 0))));
+                            Send(stream, RunBatch(Encoding.Unicode.GetString(body.AsSpan(BitConverter.ToInt32(body, 0)))));
                     }
                 }
                 catch (IOException)
@@ -116,7 +115,7 @@ namespace SqlServerStandIn
             catch (Exception ex)
             {
                 byte[] message = Encoding.Unicode.GetBytes(ex.Message);
-                byte[] error = Concat(BitConverter.GetBytes(50000), new byte[] { 1, 16 }, BitConverter.GetBytes((ushort)ex.Message.Length),
+                byte[] error = Concat(BitConverter.GetBytes(2812), new byte[] { 1, 16 }, BitConverter.GetBytes((ushort)ex.Message.Length),
                     message, BVarChar("StandIn"), BVarChar(""), BitConverter.GetBytes(1));
                 return Concat(new byte[] { 0xAA }, BitConverter.GetBytes((ushort)error.Length), error, Done(0x02, 0));
             }

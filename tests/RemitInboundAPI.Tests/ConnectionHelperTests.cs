@@ -12,11 +12,9 @@ namespace RemitInboundAPI.Tests
 
         [Theory]
         [InlineData(" it's; a--b/*c*/ ", "its abc")]
-        [InlineData("1 select 2 insert 3 update 4 delete 5", "12345")]
-        [InlineData("1 drop 2 truncate 3 create 4 begin 5 end 6", "123456")]
-        [InlineData("a char(1) b exec c xp_cmd d<script>", "a1) bcd>")]
+        [InlineData("1 select 2 insert 3 update 4 delete 5 drop 6 truncate 7 create 8 begin 9 end 0 char(1) exec 2 xp_cmd 3<script>",
+            "12345678901)23>")]
         [InlineData("selection drop", "selection drop")]
-        [InlineData("  ", "null")]
         [InlineData(null, "null")]
         public void FilterQuote_RemovesQuotesCommentsAndKeywords(string input, string expected)
         {

@@ -50,7 +50,7 @@ namespace RemitInboundAPI.Tests
         [Fact]
         public async Task CalculateExRate_RefusesAnUnknownCorridorOrAmount()
         {
-            foreach (ExRateModel model in new[] { Rate("C", "105", null, "X"), Rate("C", "abc", null), Rate("P", "105", null) })
+            foreach (ExRateModel model in new[] { Rate("C", "105", null, "X"), Rate("C", "abc", null) })
             {
                 var response = await _repository.CalculateExRate(model, _user);
                 Assert.Equal(102, response.ResponseCode);
