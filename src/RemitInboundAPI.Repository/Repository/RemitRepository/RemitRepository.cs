@@ -73,7 +73,7 @@ namespace RemitInboundAPI.Repository.Repository.RemitRepository
                     _response.ResponseMessage = _dbResponse.ResponseMessage;
                     if (_response.ResponseCode == 100)
                     {
-                        var exRateResponse = new
+                        _response.Data = new
                         {
                             ServiceCharge = Utilities.ShowDecimal(Convert.ToString(dt.Rows[0]["ServiceCharge"])),
                             ExRate = Utilities.ShowDecimalRate(Convert.ToString(dt.Rows[0]["ExRate"])),
@@ -83,8 +83,6 @@ namespace RemitInboundAPI.Repository.Repository.RemitRepository
                             TransferAmount = Utilities.ShowDecimal(Convert.ToString(dt.Rows[0]["TransferAmount"])),
                             PayoutAmount = Utilities.ShowDecimal(Convert.ToString(dt.Rows[0]["PayoutAmount"]))
                         };
-                        _response.Data = exRateResponse;
-
                     }
                 }
             }
